@@ -5,7 +5,6 @@ using SuperSocket.SocketBase.Command;
 using SafePrinter.Core.Service;
 
 using SafePrinter.Tools;
-using SafePrinter.Core.Util;
 using System.Xml;
 using System.Xml.Serialization;
 

@@ -1,5 +1,4 @@
 using SafePrinter.Core.Service;
-using SafePrinter.Core.Util;
 using SafePrinter.Tools;
 using SOMS.SocketCore;
 using SuperSocket.SocketBase.Command;

@@ -195,7 +195,7 @@ namespace SafePrinter.Common
         {
             // The path is based on the application's base directory, not the working directory, so
             // it stays the same however the process is launched.
-            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Config");
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"config");
         }
 
         public static string DefaultConfPath()
