@@ -401,14 +401,14 @@ namespace SafePrinter.Client.Services
 
                 // A folder per job GUID keeps bitmaps of jobs running at once apart; it is removed
                 // after stamping.
-                string tmpBmpPath = AppDomain.CurrentDomain.BaseDirectory + @"bmptmp\" + printJobModel.GUID;
+                string tmpBmpPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bmptmp", printJobModel.GUID.ToString());
                 if (!System.IO.Directory.Exists(tmpBmpPath))
                 {
                     System.IO.Directory.CreateDirectory(tmpBmpPath);
                 }
 
 
-                string prn2bmpPath = @"BrcdTool\PDF417BMP\Pdf417Bmp.exe";
+                string prn2bmpPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BrcdTool", "PDF417BMP", "Pdf417Bmp.exe");
                 for (int cpy = 1; cpy < printJobModel.PCLXmlInfo.Copies + 1; cpy++)
                 {
 
@@ -418,7 +418,7 @@ namespace SafePrinter.Client.Services
                     {
                         // Names run 0001, 0002... in copy-then-page order; the 1-bit copy later
                         // drops "_24", e.g. "0001.bmp".
-                        string bmpPath = tmpBmpPath + "\\" + nJob.ToString("d4") + "_24.bmp";
+                        string bmpPath = Path.Combine(tmpBmpPath, nJob.ToString("d4") + "_24.bmp");
                         string imgContentTemp = GetJobBarcodeOrText(mainImageContent, printJobModel.PrinterConf.Barcode.Imagesetting.imagemode, cpy, page);
                         string textContentTemp = GetJobBarcodeOrText(mainTextContent, printJobModel.PrinterConf.Barcode.Imagesetting.imagemode, cpy, page);
 
@@ -437,7 +437,8 @@ namespace SafePrinter.Client.Services
 
 
                         Process P = new Process();
-                        P.StartInfo.FileName = "\"" + prn2bmpPath + "\" " + strFile;
+                        P.StartInfo.FileName = prn2bmpPath;
+                        P.StartInfo.Arguments = strFile;
 
                         P.StartInfo.UseShellExecute = false;
                         P.StartInfo.RedirectStandardInput = true;
@@ -463,15 +464,15 @@ namespace SafePrinter.Client.Services
                     }
                 }
 
-                strSourcePath = @"BrcdTool\PRN2BMP.exe";
-                strSourcePath = "\"" + strSourcePath + "\"";
+                strSourcePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BrcdTool", "PRN2BMP.exe");
                 strFile = "-prn " + QuoteArgument(printJobModel.JobPclFilePath);
                 strFile += " -bmp " + QuoteArgument(tmpBmpPath);
                 strFile += string.Format(" -pos \"{0}\" -offX {1} -offY {2} ", GetBarcodePos(printJobModel.PrinterConf.Barcode.Imagesetting.imageposition), QuoteArgument(Convert.ToString(printJobModel.PrinterConf.Barcode.Imagesetting.shiftadjustmentx)), QuoteArgument(Convert.ToString(printJobModel.PrinterConf.Barcode.Imagesetting.shiftadjustmenty)));
                 LogHelper.Info("开始嵌入条码：" + strSourcePath + " " + strFile);
 
                 Process p = new Process();
-                p.StartInfo.FileName = strSourcePath + " " + strFile;
+                p.StartInfo.FileName = strSourcePath;
+                p.StartInfo.Arguments = strFile;
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.RedirectStandardInput = true;
                 p.StartInfo.RedirectStandardOutput = true;
@@ -479,6 +480,7 @@ namespace SafePrinter.Client.Services
                 p.StartInfo.CreateNoWindow = true;
                 p.Start();
                 string output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
                 int exitCode = p.ExitCode;
                 p.Close();
                 // Deleting the bitmap folder comes after the stamping process ends, since it reads
@@ -587,14 +589,15 @@ namespace SafePrinter.Client.Services
                 string strSourcePath = "";
                 string strFile = "";
 
-                strSourcePath = "\"BrcdTool\\PRN2BMP.exe\"";//解析工具
+                strSourcePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BrcdTool", "PRN2BMP.exe");//解析工具
                 string xmlPath = printJobModel.JobPclFilePath + ".parser.xml";
                 strFile = "-prn " + QuoteArgument(printJobModel.JobPclFilePath) + " -xml " + QuoteArgument(xmlPath);
                 LogHelper.Debug("开始分析作业信息：" + strSourcePath + " " + strFile);
 
                 Process p = new Process();
                 //设置程序路径
-                p.StartInfo.FileName = strSourcePath + " " + strFile;
+                p.StartInfo.FileName = strSourcePath;
+                p.StartInfo.Arguments = strFile;
                 //是否使用操作系统shell启动
                 p.StartInfo.UseShellExecute = false;
                 // 接受来自调用程序的输入信息
@@ -605,7 +608,9 @@ namespace SafePrinter.Client.Services
                 p.StartInfo.CreateNoWindow = true;//不显示程序窗口
                 p.Start();//启动程序
                 string output = p.StandardOutput.ReadToEnd();
-                // ExitCode is read after ReadToEnd, once the tool has closed its output.
+                // ExitCode is read after WaitForExit, since the tool may close its output before it
+                // has exited.
+                p.WaitForExit();
                 int exitCode = p.ExitCode;
                 p.Close();
                 LogHelper.Debug(xmlPath);

@@ -304,8 +304,9 @@ namespace SafePrinter.Client.Services
                 try
                 {
                     DateTime time = DateTime.Now;
-                    // The host and port are fixed here. PortName is used only in the log text.
-                    string ip = "192.168.220.193";
+                    // The host comes from conf.xml (Local/SocketPrinterIP) and the port is fixed. PortName
+                    // is used only in the log text.
+                    string ip = ConfHelper.GetConfValue("/configuration/Local/SocketPrinterIP", "192.168.220.193");
                     int port = 9100;
 
                     //创建客户端socket    
