@@ -28,7 +28,12 @@ namespace SafePrinter.Client
             new Thread(PrinterAPI.PrinterConnection) { IsBackground = true }.Start();
 
             FileSystemWatcher watcher = new FileSystemWatcher(Path.GetFullPath(SpoolFolder), "*.pcl.xml");
-            watcher.Created += (sender, e) => StartJob(e.FullPath);
+            // Waits a second so that the writer has finished the XML before the job reads it.
+            watcher.Created += (sender, e) =>
+            {
+                Thread.Sleep(1000);
+                StartJob(e.FullPath);
+            };
             watcher.EnableRaisingEvents = true;
             Thread.Sleep(Timeout.Infinite);
         }
