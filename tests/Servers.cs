@@ -32,6 +32,13 @@ namespace Tests
         static Servers()
         {
             BasicConfigurator.Configure(Log);
+            foreach (string folder in new[] { SpoolFolder, ProgramFolder, PrinterJobs })
+            {
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
             Directory.CreateDirectory(SpoolFolder);
             Directory.CreateDirectory(ProgramFolder);
             ProcessStartInfo start = new ProcessStartInfo(AppDomain.CurrentDomain.BaseDirectory + "SafePrinter.Client.exe")
