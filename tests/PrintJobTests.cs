@@ -98,6 +98,8 @@ namespace Tests
             Assert.True(PrinterAPI.CancelJob("api", Servers.Printer));
             Assert.Equal(JobStatus.Cancelled, PrinterAPI.GetJobStates("api", Servers.Printer).JobStatus);
             PrinterAPI.RemoveJobStatus("api", Servers.Printer);
+            PrinterAPI.RemoveJobStatus("api", Servers.Printer);
+            Assert.Equal(4, Servers.Logged("开始删除作业日志：").Count(m => m.EndsWith(" api " + Servers.Printer)));
             JobStatusModel unknown = PrinterAPI.GetJobStates("api", Servers.Printer);
             Assert.Equal(JobStatus.Failed, unknown.JobStatus);
             Assert.Equal("打印机错误", unknown.ReadableStatus);
@@ -116,6 +118,21 @@ namespace Tests
         }
 
         [Fact]
+        public void AJobThatCannotBeEncryptedEndsInSendError()
+        {
+            PrintJobModel job = Job("unencrypted", Servers.Printer);
+            File.Delete(job.JobPclFilePath);
+            job.JobXmlFilePath = job.JobPclFilePath + ".xml";
+            job.Encryption = "aesecb";
+            job.JobProcessState = JobProcessState.JobDataReady;
+            JobDataHandler handler = new JobDataHandler(job);
+            List<string> states = new List<string>();
+            handler.JobDataChange += model => states.Add(model.JobProcessState + " " + model.JobResultInfo);
+            handler.SendFileToPrinter();
+            Assert.Equal(new[] { "SendError 打印提交失败" }, states);
+        }
+
+        [Fact]
         public void TestPageAndPrinterState()
         {
             int pages = Directory.GetFiles(Servers.PrinterJobs, "testpage-*").Length;
@@ -128,9 +145,10 @@ namespace Tests
         [Fact]
         public void SocketSendJobDataReachesPrinterPortServer()
         {
-            PrintJobModel job = Job("raw", Servers.Printer);
+            PrintJobModel job = Job("raw", "127.0.0.1");
             string[] before = Directory.GetFiles(Servers.ProgramSpoolFolder, "*-*.pcl");
-            Assert.Equal("连接打印机失败", PrinterAPI.SocketSendJobData(job).JobResultInfo);
+            Assert.Equal(JobProcessState.SendOK, PrinterAPI.SocketSendJobData(job).JobProcessState);
+            Thread.Sleep(500);
             string saved = Directory.GetFiles(Servers.ProgramSpoolFolder, "*-*.pcl").Except(before).Single();
             Assert.Equal("\x1B" + "Eraw\f", File.ReadAllText(saved));
             File.Delete(saved);

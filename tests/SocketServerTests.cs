@@ -92,22 +92,53 @@ namespace Tests
             Assert.Empty(Servers.Exchange(2021, request));
         }
 
-        [Fact]
-        public void PrinterPortServerGreetsAndSavesWhatItReceives()
+        private static void Capture(byte[] data, bool reset = false)
         {
-            string[] before = Directory.GetFiles(Servers.ProgramSpoolFolder, "*.pcl");
-            byte[] data = Encoding.ASCII.GetBytes("\x1B" + "Eraw capture\f");
             using (TcpClient client = new TcpClient("127.0.0.1", 9100))
             {
                 byte[] greeting = new byte[16];
                 Assert.Equal(16, client.GetStream().Read(greeting, 0, 16));
                 Assert.Equal("Server Say Hello", Encoding.ASCII.GetString(greeting));
                 client.GetStream().Write(data, 0, data.Length);
+                if (reset)
+                {
+                    Thread.Sleep(300);
+                    client.Client.LingerState = new LingerOption(true, 0);
+                    client.Client.Close();
+                }
             }
+        }
+
+        [Fact]
+        public void PrinterPortServerGreetsAndSavesWhatItReceives()
+        {
+            string[] before = Directory.GetFiles(Servers.ProgramSpoolFolder, "*.pcl");
+            byte[] data = Encoding.ASCII.GetBytes("\x1B" + "Eraw capture\f");
+            Capture(data);
             Thread.Sleep(500);
             string saved = Directory.GetFiles(Servers.ProgramSpoolFolder, "*.pcl").Except(before).Single();
             Assert.Equal(data, File.ReadAllBytes(saved));
             File.Delete(saved);
+
+            Thread[] clients = "AB".Select(c => new Thread(() => Capture(Enumerable.Repeat((byte)c, 4 << 20).ToArray()))).ToArray();
+            Array.ForEach(clients, t => t.Start());
+            Array.ForEach(clients, t => t.Join());
+            Thread.Sleep(1000);
+            string[] jobs = Directory.GetFiles(Servers.ProgramSpoolFolder, "*.pcl").Except(before).ToArray();
+            Assert.Equal(new[] { "A", "B" }, jobs.Select(f => Encoding.ASCII.GetString(File.ReadAllBytes(f).Distinct().ToArray())).OrderBy(c => c));
+            Array.ForEach(jobs, File.Delete);
+        }
+
+        [Fact]
+        public void PrinterPortServerDropsAJobWhoseClientResetsAndGoesOn()
+        {
+            string[] before = Directory.GetFiles(Servers.ProgramSpoolFolder, "*.pcl");
+            Capture(Encoding.ASCII.GetBytes("\x1B" + "Epartial"), true);
+            Capture(Encoding.ASCII.GetBytes("after"));
+            Thread.Sleep(500);
+            string[] saved = Directory.GetFiles(Servers.ProgramSpoolFolder, "*.pcl").Except(before).ToArray();
+            Assert.Equal(new[] { "after" }, saved.Select(File.ReadAllText).Where(text => text.Length > 0));
+            Array.ForEach(saved, File.Delete);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -427,10 +428,11 @@ namespace SafePrinter.Client.Services
                         strFile += " " + QuoteArgument(textContentTemp);
                         strFile += " " + QuoteArgument(bmpPath);//输出图片路径
                         // Module sizes scale from bases 5, 3.5 and 230; with scaling "2" they are
-                        // 10, 7 and 460. The value is parsed with the current culture.
-                        strFile += string.Format(" \"{0}\"", 5 * double.Parse(printJobModel.PrinterConf.Barcode.Barcodesetting.scaling));
-                        strFile += string.Format(" \"{0}\"", 3.5 * double.Parse(printJobModel.PrinterConf.Barcode.Barcodesetting.scaling));
-                        strFile += string.Format(" \"{0}\"", 230 * double.Parse(printJobModel.PrinterConf.Barcode.Barcodesetting.scaling));
+                        // 10, 7 and 460. The value is read and written with a '.' decimal point,
+                        // whatever the machine's culture.
+                        strFile += string.Format(CultureInfo.InvariantCulture, " \"{0}\"", 5 * double.Parse(printJobModel.PrinterConf.Barcode.Barcodesetting.scaling, CultureInfo.InvariantCulture));
+                        strFile += string.Format(CultureInfo.InvariantCulture, " \"{0}\"", 3.5 * double.Parse(printJobModel.PrinterConf.Barcode.Barcodesetting.scaling, CultureInfo.InvariantCulture));
+                        strFile += string.Format(CultureInfo.InvariantCulture, " \"{0}\"", 230 * double.Parse(printJobModel.PrinterConf.Barcode.Barcodesetting.scaling, CultureInfo.InvariantCulture));
                         strFile += string.Format(" \"{0}\"", "宋体");
 
                         LogHelper.Info("产生条码：" + prn2bmpPath + " " + strFile);
@@ -692,8 +694,11 @@ namespace SafePrinter.Client.Services
             {
                 LogHelper.Error("打印提交失败：" + ex.Message);
                 LogHelper.Error(ex);
-                // On failure, waits five seconds before the spool files are deleted, and raises no
-                // change event.
+                printJobModel.JobProcessState = JobProcessState.SendError;
+                printJobModel.JobResult = 0;
+                printJobModel.JobResultInfo = "打印提交失败";
+                this.OnDataChange(printJobModel);
+                // On failure, waits five seconds before the spool files are deleted.
                 System.Threading.Thread.Sleep(5000);
             }
             Utilities.DeletePrintFile(printJobModel.JobXmlFilePath);
@@ -717,7 +722,7 @@ namespace SafePrinter.Client.Services
 
                 using (FileStream fsSource = new FileStream(clearPclFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
-                    FileStream fsEncrypted = new FileStream(printJobModel.JobPclFilePath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
+                    using FileStream fsEncrypted = new FileStream(printJobModel.JobPclFilePath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
                     // The buffer is the whole file, so the first Read normally takes it all and
                     // the loop ends on the next Read returning 0.
                     byte[] bytes = new byte[fsSource.Length];
@@ -739,6 +744,8 @@ namespace SafePrinter.Client.Services
             catch (Exception ex)
             {
                 LogHelper.Error(ex);
+                // The file at JobPclFilePath may be empty or partly written, so it must not be sent.
+                throw;
             }
         }
 
@@ -797,11 +804,19 @@ namespace SafePrinter.Client.Services
                             }
                             break;
                     }
-                    subCount++;
                 }
                 catch (Exception ex)
                 {
                     LogHelper.Error(ex);
+                }
+                // Polling gives up after 720 passes of 5 s (an hour), failed ones included.
+                subCount++;
+                if (!bQuery && subCount >= 720)
+                {
+                    bQuery = true;
+                    printJobModel.JobProcessState = JobProcessState.PrintError;
+                    printJobModel.JobResult = 0;
+                    printJobModel.JobResultInfo = "查询作业状态超时";
                 }
                 System.Threading.Thread.Sleep(5000);
             }

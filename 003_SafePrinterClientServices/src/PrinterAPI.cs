@@ -142,8 +142,8 @@ namespace SafePrinter.Client.Services
         /// <returns></returns>
         public static PrintJobModel SendJobDataBySplit(PrintJobModel printJob)
         {
-            // Chunked upload: the file goes out as 256 KB parts, then a final "end" part. Only the
-            // reply to that last part decides the result.
+            // Chunked upload: the file goes out as 256 KB parts, then a final "end" part. A part
+            // without an OK reply ends the upload; otherwise the reply to the last part decides.
             try
             {
                 DateTime time = DateTime.Now;
@@ -192,9 +192,16 @@ namespace SafePrinter.Client.Services
                         // The uploaded file name carries the part number, e.g. job.pcl becomes
                         // job_1.pcl, job_2.pcl. Replace touches every ".pcl" in the path.
                         item.PostfilePath = printJob.JobPclFilePath.Replace(".pcl", "_" + split + ".pcl");
-                        // Replies to the data parts are ignored. A failed part does not stop the
-                        // upload.
-                        HttpSendJobData(httpHelper, item, buffer0, split.ToString());
+                        // A part that gets no OK reply ends the upload, so no end marker follows a
+                        // truncated job.
+                        HttpResult partResult = HttpSendJobData(httpHelper, item, buffer0, split.ToString());
+                        if (partResult.StatusCode != System.Net.HttpStatusCode.OK)
+                        {
+                            printJob.JobProcessState = JobProcessState.SendError;
+                            printJob.JobResult = 0;
+                            printJob.JobResultInfo = "打印机状态异常";
+                            return printJob;
+                        }
                         split++;
                     }
                     // The "end" marker is sent as its own part, named with an _end suffix.
@@ -295,8 +302,8 @@ namespace SafePrinter.Client.Services
         /// <returns></returns>
         public static PrintJobModel SocketSendJobData(PrintJobModel printJob)
         {
-            // Raw socket send: streams the file in 1 KB blocks straight over TCP with no reply
-            // protocol.
+            // Raw socket send: streams the file in 1 KB blocks straight over TCP to port 9100 of
+            // the job's printer, with no reply protocol.
             bool isJump = false;
             int num = 0;
             while (!isJump)
@@ -304,19 +311,17 @@ namespace SafePrinter.Client.Services
                 try
                 {
                     DateTime time = DateTime.Now;
-                    // The host comes from conf.xml (Local/SocketPrinterIP) and the port is fixed. PortName
-                    // is used only in the log text.
-                    string ip = ConfHelper.GetConfValue("/configuration/Local/SocketPrinterIP", "192.168.220.193");
+                    string ip = printJob.PCLXmlInfo.PortName;
                     int port = 9100;
 
                     //创建客户端socket    
-                    Socket socket = new Socket(IPAddress.Parse(ip).AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                    using Socket socket = new Socket(IPAddress.Parse(ip).AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                     //连接服务器端
                     socket.Connect(new IPEndPoint(IPAddress.Parse(ip), port));
                     socket.SendTimeout = 5 * 60 * 1000;
-                    NetworkStream stream = new NetworkStream(socket);
+                    using NetworkStream stream = new NetworkStream(socket);
 
-                    FileStream fileStream = new FileStream(printJob.JobPclFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                    using FileStream fileStream = new FileStream(printJob.JobPclFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     byte[] buffer = new byte[1024];
                     int num0 = 0;
                     while ((num0 = fileStream.Read(buffer, 0, 1024)) != 0)
@@ -327,10 +332,9 @@ namespace SafePrinter.Client.Services
                     fileStream.Close();
                     socket.Shutdown(SocketShutdown.Both);
 
-                    // No reply is read, so even a full send leaves the job marked as an error.
-                    printJob.JobProcessState = JobProcessState.SendError;
-                    printJob.JobResult = 0;
-                    printJob.JobResultInfo = "打印机状态异常";
+                    // No reply is read; a send that completes counts as sent.
+                    printJob.JobProcessState = JobProcessState.SendOK;
+                    return printJob;
                 }
                 catch (Exception ex)
                 {
@@ -339,8 +343,7 @@ namespace SafePrinter.Client.Services
                 }
                 num++;
                 System.Threading.Thread.Sleep(1000 * 3);
-                // Stops after one attempt. Whether the send succeeded or failed, the job ends with
-                // "连接打印机失败".
+                // Stops after one failed attempt, which ends the job with "连接打印机失败".
                 if (num == 1)
                 {
                     isJump = true;
@@ -551,16 +554,13 @@ namespace SafePrinter.Client.Services
             {
                 LogHelper.Error(ex);
             }
-            // time counts attempts. It is 1 after the first failure, so that failure returns at
-            // once and the retry below runs only when a caller passes time of 1 or more.
+            // time counts failed attempts; after the third the removal is given up.
             time++;
-            if (time == 1)
+            if (time >= 3)
             {
                 return;
             }
             System.Threading.Thread.Sleep(1000*5);//失败后等待5s重新请求
-            // Recursive retry. A failure with time of 1 or more keeps recursing every 5 s until it
-            // succeeds, and each retry adds a stack frame.
             RemoveJobStatus(jobid, printerip,time);
         }
         #endregion
@@ -654,11 +654,11 @@ namespace SafePrinter.Client.Services
         /// </summary>
         public static void PrinterConnection()
         {
-            try
+            // Blocks forever. An exception in one pass is logged and the polling goes on with the
+            // next pass.
+            while (true)
             {
-                // Blocks forever. An exception from any single request ends the whole loop, since
-                // the try wraps the while.
-                while (true)
+                try
                 {
                     DirectoryInfo directoryInfo = new DirectoryInfo(SPSettings.DataFolderPath());
                     foreach (DirectoryInfo dInfo in directoryInfo.GetDirectories())
@@ -678,13 +678,13 @@ namespace SafePrinter.Client.Services
                         }
                         HttpResult httpResult = httpHelper.GetHtml(httpItem);
                     }
-                    // 60*1000*5 = 300000 ms.
-                    System.Threading.Thread.Sleep(60*1000*5);         //睡眠5分钟     
                 }
-            }
-            catch (Exception ex)
-            {
-                LogHelper.Error(ex);
+                catch (Exception ex)
+                {
+                    LogHelper.Error(ex);
+                }
+                // 60*1000*5 = 300000 ms.
+                System.Threading.Thread.Sleep(60*1000*5);         //睡眠5分钟     
             }
         }
         #endregion

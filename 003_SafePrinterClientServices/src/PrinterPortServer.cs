@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.IO;
+using SafePrinter.Tools;
 
 namespace SafePrinter.Client.Services
 {
@@ -17,11 +18,6 @@ namespace SafePrinter.Client.Services
         /// </summary>
         static Socket serverSocket;
 
-        /// <summary>
-        /// One receive buffer shared by every client thread. It is static, so several connections
-        /// write into it at the same time.
-        /// </summary>
-        static byte[] result = new byte[1024 * 1024];
         //设置监听端口
         static int myProt = 9100;
 
@@ -69,6 +65,9 @@ namespace SafePrinter.Client.Services
             DateTime time = DateTime.Now;
             Socket myClientSocket = (Socket)clientSocket;
             Guid jobGUID = Guid.NewGuid();
+            // Each connection receives into a buffer of its own, so jobs arriving at the same
+            // time do not overwrite each other's data.
+            byte[] result = new byte[1024 * 1024];
             // Each connection saves to a new GUID-named .pcl file. The directory must already
             // exist, or File.Create throws.
             string jobPCLFilePath = @"C:\Users\Public\JalsatorTemp\" + jobGUID + ".pcl";
@@ -95,15 +94,21 @@ namespace SafePrinter.Client.Services
                     else
                         break;
                 }
+                myClientSocket.Shutdown(SocketShutdown.Both);
             }
-            catch (Exception)
+            catch (Exception ex)
             { //如果某个客户端(客户端Socket)非法断开连接，将引发异常
+                // The job is incomplete, so its file is removed rather than left as if whole.
+                LogHelper.Error("接收打印数据失败：" + jobPCLFilePath);
+                LogHelper.Error(ex);
+                fileStream.Close();
+                File.Delete(fileStream.Name);
             }
-            // Shutdown runs after a caught exception too, and can throw if the socket is already
-            // reset, in which case the file stream is left open.
-            myClientSocket.Shutdown(SocketShutdown.Both);
-            myClientSocket.Close();
-            fileStream.Close();
+            finally
+            {
+                myClientSocket.Close();
+                fileStream.Close();
+            }
         }
 
 
