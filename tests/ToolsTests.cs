@@ -109,6 +109,7 @@ namespace Tests
                     Assert.Equal(PixelFormat.Format1bppIndexed, bits.PixelFormat);
                     Assert.Equal(Color.FromArgb(0, 0, 0).ToArgb(), bits.GetPixel(5, 1).ToArgb());
                     Assert.NotEqual(bits.GetPixel(5, 1).ToArgb(), bits.GetPixel(45, 1).ToArgb());
+                    Assert.Equal(bits.GetPixel(45, 1).ToArgb(), bits.GetPixel(49, 1).ToArgb());
                 }
             }
             Assert.Null(Utilities.GTo2Bit(null));
@@ -122,6 +123,8 @@ namespace Tests
             Assert.True(MemoryCacheHelper.IsSet("printer"));
             Assert.False(MemoryCacheHelper.IsSet("nothing"));
             Assert.Equal("127.0.0.2", MemoryCacheHelper.Get<string>("printer"));
+            MemoryCacheHelper.Set("printer", "127.0.0.3", 1);
+            Assert.Equal("127.0.0.3", MemoryCacheHelper.Get<string>("printer"));
             MemoryCacheHelper.Remove("printer");
             Assert.False(MemoryCacheHelper.IsSet("printer"));
             MemoryCacheHelper.Set("other", 1, 1);

@@ -10,7 +10,7 @@ namespace SafePrinter.Tools
         private static object _islock = new object();
 
         /// <summary>
-        /// Loggers are created once per name under the lock and then reused. If the lookup fails,
+        /// Loggers are looked up and created once per name under the lock. If the lookup fails,
         /// for example on a null name, the "Default" logger is returned instead.
         /// </summary>
         public static ILog GetLogger(string name)
@@ -24,8 +24,8 @@ namespace SafePrinter.Tools
                     {
                         LogDic.Add(name, LogManager.GetLogger(name));
                     }
+                    result = LogDic[name];
                 }
-                result = LogDic[name];
             }
             catch
             {

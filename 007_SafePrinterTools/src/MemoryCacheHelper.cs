@@ -29,7 +29,7 @@ namespace SafePrinter.Tools
 			}
              CacheItemPolicy policy = new CacheItemPolicy();  
             policy.AbsoluteExpiration = DateTime.Now + TimeSpan.FromMinutes(cacheTime);  
-            MemoryCache.Default.Add(new CacheItem(key, data), policy);  
+            MemoryCache.Default.Set(new CacheItem(key, data), policy);  
         }  
   
         /// <summary>  

@@ -249,7 +249,8 @@ namespace SafePrinter.Tools
             //Lock the new bitmap
             BitmapData bmpData = retBitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format1bppIndexed);
 
-            int extraformat = bmpData.Stride - bmpData.Width / 8;
+            // A row's last byte may be partial, e.g. 50 pixels take 7 bytes.
+            int extraformat = bmpData.Stride - (bmpData.Width + 7) / 8;
 
             //Pointer to the first pixel data. It can also be seen as the first scan line in the bitmap
             IntPtr iptr = bmpData.Scan0;
@@ -260,7 +261,7 @@ namespace SafePrinter.Tools
             int pos = 0;
             for (int i = 0; i < height; i++)
             {
-                for (int p = 0; p < bmpData.Width / 8; p++)
+                for (int p = 0; p < (bmpData.Width + 7) / 8; p++)
                 {
                     pixelValues[pos] = rawValues[pos];
                     pos++;
@@ -323,7 +324,7 @@ namespace SafePrinter.Tools
             try
             {
                 //Set for convert colors to grayscale
-                ImageAttributes imageAttributes = new ImageAttributes();
+                using ImageAttributes imageAttributes = new ImageAttributes();
 
                 float[][] colorMatrixElements = {
                    new float[]{    0,  0.3f,  0.5f,  0,  0},
@@ -337,7 +338,7 @@ namespace SafePrinter.Tools
                 imageAttributes.SetColorMatrix(colorMatrix);
 
                 //Copy bitmap with grayscale mask
-                Bitmap bitmap1 = new Bitmap(bitmap.Width, bitmap.Height);
+                using Bitmap bitmap1 = new Bitmap(bitmap.Width, bitmap.Height);
 
                 Graphics graphics = Graphics.FromImage(bitmap1);
                 graphics.DrawImage(bitmap, new Rectangle(0, 0, bitmap1.Width, bitmap1.Height), 0, 0, bitmap.Width, bitmap.Height, GraphicsUnit.Pixel, imageAttributes);

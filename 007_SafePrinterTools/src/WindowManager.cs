@@ -34,12 +34,12 @@ namespace SafePrinter.Tools
             //get the file access controls
             FileSecurity dSecurity = infoDir.GetAccessControl();
 
-            //add new file system access rule: Full Control
-            dSecurity.AddAccessRule(new FileSystemAccessRule("Everyone",
+            //add new file system access rule: Full Control for the account this program runs as
+            dSecurity.AddAccessRule(new FileSystemAccessRule(WindowsIdentity.GetCurrent().User,
                                    FileSystemRights.FullControl, AccessControlType.Allow));
-            //add new file system access rule: Full Control for Users
+            //add new file system access rule: Users may read the file but not change it
             dSecurity.AddAccessRule(new FileSystemAccessRule("Users",
-                                   FileSystemRights.FullControl, AccessControlType.Allow));
+                                   FileSystemRights.ReadAndExecute, AccessControlType.Allow));
 
             //apply the changes and commit the security descriptor back to the file
             infoDir.SetAccessControl(dSecurity);
@@ -54,8 +54,9 @@ namespace SafePrinter.Tools
             DirectoryInfo dInfo = new DirectoryInfo(dirPath);
             DirectorySecurity dSecurity = dInfo.GetAccessControl(AccessControlSections.All);
             InheritanceFlags iFlags = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
-            FileSystemAccessRule fsR = new FileSystemAccessRule("Everyone", FileSystemRights.FullControl, iFlags, PropagationFlags.None, AccessControlType.Allow);
-            FileSystemAccessRule fsR1 = new FileSystemAccessRule("Users", FileSystemRights.FullControl, iFlags, PropagationFlags.None, AccessControlType.Allow);
+            // Full control for the account this program runs as; Users may read but not change.
+            FileSystemAccessRule fsR = new FileSystemAccessRule(WindowsIdentity.GetCurrent().User, FileSystemRights.FullControl, iFlags, PropagationFlags.None, AccessControlType.Allow);
+            FileSystemAccessRule fsR1 = new FileSystemAccessRule("Users", FileSystemRights.ReadAndExecute, iFlags, PropagationFlags.None, AccessControlType.Allow);
 
             bool modified = false;
             dSecurity.ModifyAccessRule(AccessControlModification.Add, fsR, out modified);
@@ -115,7 +116,12 @@ namespace SafePrinter.Tools
 
                 process.Start();//启动程序
                 process.StandardInput.WriteLine(cmd);
-                result = process.StandardOutput.ReadLine();
+                // Closing the input lets cmd.exe exit once the command has run; all its output is
+                // read.
+                process.StandardInput.Close();
+                result = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                process.Close();
             }
             catch (Exception ex)
             {
@@ -144,14 +150,14 @@ namespace SafePrinter.Tools
         /// 注册驱动
         /// </summary>
         /// <param name="driverPath"></param>
-        /// <returns></returns>
+        /// <returns>命令行的输出，出错时为错误信息</returns>
         public static string RegistDriver(string driverPath)
         {
             string result = "";
             try
             {
                 string cmd = "rundll32 printui,PrintUIEntry /u /if /f \"" + SanitizeArgument(driverPath) + "\"";
-                string tmp = ExcuteCMD(cmd);
+                result = ExcuteCMD(cmd);
             }
             catch (Exception ex)
             {
@@ -166,14 +172,14 @@ namespace SafePrinter.Tools
         /// </summary>
         /// <param name="printerName"></param>
         /// <param name="infPath"></param>
-        /// <returns></returns>
+        /// <returns>命令行的输出，出错时为错误信息</returns>
         public static string AddPrinter(string printerName, string infPath, string portName,string typeName,int index )
         {
             string result="";
             try
             {
                 string cmd = @"rundll32 printui.dll,PrintUIEntry /n /u /t["+index+"] /if /b \"" + SanitizeArgument(printerName) + "\" /f \"" + SanitizeArgument(infPath) + "\" /r \""+SanitizeArgument(portName)+"\" /m \""+SanitizeArgument(typeName)+"\" /z";
-                string tmp = ExcuteCMD(cmd);
+                result = ExcuteCMD(cmd);
             }
             catch (Exception ex)
             {
@@ -199,7 +205,8 @@ namespace SafePrinter.Tools
 
             if (Environment.Is64BitOperatingSystem)
             {
-                if (id == PlatformID.Win32NT && major == 5 && minor == 1)
+                // 64-bit XP reports version 5.2.
+                if (id == PlatformID.Win32NT && major == 5 && minor == 2)
                 {
                     result = "XP64";
                 }
@@ -255,7 +262,7 @@ namespace SafePrinter.Tools
 
         public static void RestartWinService(string serName)
         {
-            ServiceController ctrService = new ServiceController();
+            using ServiceController ctrService = new ServiceController();
             ctrService.ServiceName = serName;
             TimeSpan timeout = TimeSpan.FromMilliseconds(30 * 1000);
 

@@ -117,6 +117,7 @@ namespace SafePrinter.Tools
             }
             catch (Exception ex)
             {
+                LogHelper.Error("XML文件反序列化失败：" + filePath + " " + ex.Message);
                 return default(T);
             }
 
@@ -126,7 +127,7 @@ namespace SafePrinter.Tools
         {
             try
             {
-                xml = xml.Replace("\r\n", "").Replace("\0", "").Trim();
+                xml = xml.Replace("\0", "").Trim();
                 using (StringReader sr = new StringReader(xml))
                 {
                     XmlSerializer xmldes = new XmlSerializer(type);
