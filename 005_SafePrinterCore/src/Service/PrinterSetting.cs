@@ -26,7 +26,7 @@ namespace SafePrinter.Core.Service
         {
             try
             {
-                ServiceController service = new ServiceController("Spooler");
+                using ServiceController service = new ServiceController("Spooler");
                 TimeSpan timeout = TimeSpan.FromMilliseconds(20000);
                 if (service != null)
                 {
@@ -81,9 +81,9 @@ namespace SafePrinter.Core.Service
                 newConf.Save(dirPath + "\\conf.xml");
 
 
-                // File.Copy without overwrite throws if the database already exists, so rerunning
-                // Init for the same IP ends here and skips the later steps.
-                File.Copy(Path.Combine(SPSettings.DefaultConfFolder(), "lanxumdb.dll"), Path.Combine(SPSettings.DataFolderPath(), printerIp, "lanxumdb.dll"));
+                // An existing database is kept, so rerunning Init for the same IP goes on to the
+                // later steps.
+                CreateDatabase(printerIp);
 
                 //执行注册表
                 RegeditHelper.AddJalsatorPort(printerIp);
@@ -159,8 +159,8 @@ namespace SafePrinter.Core.Service
         }
 
         /// <summary>
-        /// Idempotent: it does nothing when the database file already exists, and unlike Init it
-        /// never throws on a second run.
+        /// Idempotent: it does nothing when the database file already exists, so it never throws
+        /// on a second run.
         /// </summary>
         public static void CreateDatabase(string printerIp)
         {
@@ -211,8 +211,8 @@ namespace SafePrinter.Core.Service
         {
             List<PrinterInfo> list = new List<PrinterInfo>();
 
-            LocalPrintServer ps = new LocalPrintServer();
-            PrintQueueCollection pqCollection = ps.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local });
+            using LocalPrintServer ps = new LocalPrintServer();
+            using PrintQueueCollection pqCollection = ps.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local });
 
             foreach (PrintQueue printQueue in pqCollection)
             {
@@ -230,6 +230,7 @@ namespace SafePrinter.Core.Service
                     CreateConfigFile(pi.PrinterIP);
                     CreateDatabase(pi.PrinterIP);
                 }
+                printQueue.Dispose();
             }
 
             return list;
