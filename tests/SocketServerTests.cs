@@ -88,8 +88,14 @@ namespace Tests
         [Fact]
         public void APjlFramedPrintJobIsAcknowledged()
         {
-            byte[] request = Encoding.ASCII.GetBytes("\x1B%-12345X@PJL<Msg type=\"PrintJob\"><JobName>a</JobName></Msg>\x1B%-12345X");
+            string body = "<Msg type=\"PrintJob\"><JobName>报告" + Guid.NewGuid().ToString("N") + "</JobName></Msg>";
+            byte[] request = Encoding.ASCII.GetBytes("\x1B%-12345X@PJL").Concat(Encoding.GetEncoding("gbk").GetBytes(body)).Concat(Encoding.ASCII.GetBytes("\x1B%-12345X")).ToArray();
             Assert.Empty(Servers.Exchange(2021, request));
+            // The program logs the body it received.
+            using (StreamReader log = new StreamReader(new FileStream(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log", "client.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                Assert.Contains("接收到的消息体：" + body, log.ReadToEnd());
+            }
         }
 
         private static void Capture(byte[] data, bool reset = false)

@@ -30,7 +30,7 @@ namespace SOMS.SocketCore
         {
             try
             {
-                string readString = Encoding.ASCII.GetString(readBuffer, offset, length);
+                string readString = Encoding.GetEncoding("gbk").GetString(readBuffer, offset, length);
                 LogHelper.Info("开始接收消息");
                 //1、判断是否需要解密
                 bool isEncrypted = false;//判断是否是加密请求,需要返回加密结果

@@ -33,7 +33,8 @@ namespace SOMS.SocketCore
             Logger.Error("HandleException: " + RemoteEndPoint);
             Logger.Error("HandleException:" + e.Message);
             Logger.Error(e);
-            this.Send("Application error: {0}", e.Message);
+            // Framed like every other reply; the request, and so its encryption, is not known here.
+            SocketSendBase.Send(this, new SOMSRequestInfo(false, "", "", string.Format("Application error: {0}", e.Message)));
         }
 
         protected override void OnSessionClosed(CloseReason reason)
