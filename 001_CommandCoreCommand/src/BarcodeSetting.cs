@@ -25,7 +25,7 @@ namespace CommandCore.Command
                 result.result = 0;
                 XmlDocument sourceXmlDoc = new XmlDocument();
                 sourceXmlDoc.LoadXml(requestInfo.Body);
-                string PrinterIP = sourceXmlDoc.SelectSingleNode("/Msg/PrinterIP").InnerText;
+                string PrinterIP = sourceXmlDoc.SelectSingleNode("/Msg/PrinterIP")?.InnerText;
                 if (PrinterIP == null)
                 {
                     result.msg = "打印机ip不能为空！";
